@@ -107,6 +107,11 @@ namespace WfrStubs
             }
         }
 
+        int DataIndex(String name)
+        {
+            return(data.FindIndex(d => d.Name == name));
+        }
+
         Data FindData(int data_id)
         {
             if (data_id < 1 || data_id > data.Count)
@@ -334,7 +339,7 @@ namespace WfrStubs
                     imported.Fields.AddRange(lines[0].Split(','));
                     imported.Records.AddRange(lines.Skip(1).Select(line => line.Split(',').ToList()));
                 }
-                int index = data.FindIndex(d => d.Name == name);
+                int index = DataIndex(name);
                 if (index < 0)
                 {
                     data.Add(imported);
@@ -350,7 +355,7 @@ namespace WfrStubs
         {
             return(Call(() =>
             {
-                int index = data.FindIndex(d => d.Name == name);
+                int index = DataIndex(name);
                 if (index < 0)
                 {
                     data.Add(new Data { Name = name });
@@ -425,7 +430,7 @@ namespace WfrStubs
         {
             return(Call(() =>
             {
-                if (!data.Any(d => d.Name == data_name))
+                if (DataIndex(data_name) < 0)
                 {
                     throw Error(-4, "unknown data: " + data_name);
                 }
